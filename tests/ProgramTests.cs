@@ -1,6 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Xunit;
 
 namespace tests
@@ -11,6 +15,9 @@ namespace tests
     /// </summary>
     public class ProgramTests : IDisposable
     {
+        private const string sObjects = "FUNCTION DEPT_COUNT\nINDEX EMP_DEPTNO_IX\nINDEX PK_DEPT\nINDEX PK_EMP\nPROCEDURE RAISE_SAL\n"
+            + "SEQUENCE EMP_SEQ\nTABLE DEPT\nTABLE EMP\nVIEW EMP_DEPT\nVIEW OFFICES\n";
+
         private string sFolder = Directory.CreateTempSubdirectory("oraddlscript").FullName;
 
         public void Dispose()
@@ -43,6 +50,13 @@ namespace tests
             string sOutput = Run(sProgram, out sError, args);
             Assert.Equal("", sError);
             return sOutput;
+        }
+
+        // Scripts SCOTT's objects as SCOTT with the options given.
+        private string Script(string sProgram, params string[] args)
+        {
+            string[] sScott = { "-s", "localhost:5432/orcl", "-u", "scott", "-p", "tiger", "-o", "SCOTT" };
+            return Run(sProgram, sScott.Concat(args).ToArray());
         }
 
         [Theory]
@@ -89,8 +103,6 @@ namespace tests
         [InlineData("oraddlscript")]
         public void ListObjectsInBothConnectionForms(string sProgram)
         {
-            string sObjects = "FUNCTION DEPT_COUNT\nINDEX EMP_DEPTNO_IX\nINDEX PK_DEPT\nINDEX PK_EMP\nPROCEDURE RAISE_SAL\n"
-                + "SEQUENCE EMP_SEQ\nTABLE DEPT\nTABLE EMP\nVIEW EMP_DEPT\nVIEW OFFICES\n";
             Assert.Equal("Objects in schema SCOTT on server localhost:5432 (ALL):\n" + sObjects,
                 Run(sProgram, "-s", "localhost:5432", "-svc", "orcl", "-u", "scott", "-p", "tiger", "-o", "SCOTT"));
             Assert.Equal("Objects in schema SCOTT on server localhost:5432/orcl (DBA):\n" + sObjects,
@@ -106,6 +118,90 @@ namespace tests
             Assert.Equal("", Run(sProgram, out sError, "-s", "localhost:5432/orcl", "-u", "scott", "-p", "wrong"));
             Assert.StartsWith("Error: ", sError);
             Assert.Contains("password authentication failed", sError);
+        }
+
+        [Theory]
+        [InlineData("oraddlscriptdd")]
+        [InlineData("oraddlscript")]
+        public void ScriptToTheConsole(string sProgram)
+        {
+            string[] sLines = Script(sProgram, "s").Split('\n');
+            Assert.Equal("Objects in schema SCOTT on server localhost:5432/orcl (ALL):", sLines[0]);
+            Assert.Contains("CREATE TABLE scott.emp (", sLines);
+            int nObjects = 0;
+            for (int i = 1; i < sLines.Length; i++)
+            {
+                if (sLines[i] == "/")
+                {
+                    Assert.EndsWith(";", sLines[i - 1]);
+                    nObjects++;
+                }
+            }
+            Assert.Equal(10, nObjects);
+        }
+
+        [Theory]
+        [InlineData("oraddlscriptdd")]
+        [InlineData("oraddlscript")]
+        public void ScriptToOneFile(string sProgram)
+        {
+            Assert.Equal("Objects in schema SCOTT on server localhost:5432/orcl (ALL):\n" + sObjects,
+                Script(sProgram, "-f", "out.sql"));
+            string sScript = File.ReadAllText(Path.Combine(sFolder, "out.sql"));
+            Assert.Equal(10, Regex.Matches(sScript, ";\n/\n").Count);
+            Assert.Contains("CREATE OR REPLACE VIEW scott.offices AS", sScript);
+        }
+
+        [Theory]
+        [InlineData("oraddlscriptdd")]
+        [InlineData("oraddlscript")]
+        public void ScriptToOneFilePerObject(string sProgram)
+        {
+            Assert.Equal("Objects in schema SCOTT on server localhost:5432/orcl (ALL):\n" + sObjects,
+                Script(sProgram, "-F", "out"));
+            foreach (string sObject in sObjects.Trim().Split('\n'))
+            {
+                string[] ss = sObject.Split(' ');
+                string sScript = File.ReadAllText(Path.Combine(sFolder, "out", ss[0], "SCOTT." + ss[1] + ".sql"));
+                Assert.EndsWith(";\n/\n", sScript);
+            }
+            Assert.Equal(new string[] { Path.Combine(sFolder, "out") }, Directory.GetFileSystemEntries(sFolder));
+        }
+
+        [Theory]
+        [InlineData("oraddlscriptdd")]
+        [InlineData("oraddlscript")]
+        public void ScriptXmlAsOneDocumentOrOneEachObject(string sProgram)
+        {
+            Script(sProgram, "-xml", "-f", "out.xml");
+            string sXml = File.ReadAllText(Path.Combine(sFolder, "out.xml"));
+            Assert.Single(Regex.Matches(sXml, "<\\?xml "));
+            Assert.Single(Regex.Matches(sXml, "</ROWSET>"));
+            Assert.Equal(10, XDocument.Parse(sXml).Root.Element("ROW").Elements().Count());
+
+            Script(sProgram, "-xml", "-F", "out");
+            foreach (string sObject in sObjects.Trim().Split('\n'))
+            {
+                string[] ss = sObject.Split(' ');
+                XDocument doc = XDocument.Load(Path.Combine(sFolder, "out", ss[0], "SCOTT." + ss[1] + ".sql"));
+                Assert.Equal(ss[1], doc.Root.Element("ROW").Element(ss[0] + "_T").Element("SCHEMA_OBJ").Element("NAME").Value);
+            }
+        }
+
+        [Theory]
+        [InlineData("oraddlscriptdd")]
+        [InlineData("oraddlscript")]
+        public void ScriptInUnicodeOrAscii(string sProgram)
+        {
+            Script(sProgram, "-T", "-f", "out.sql");
+            byte[] bytes = File.ReadAllBytes(Path.Combine(sFolder, "out.sql"));
+            Assert.Equal(new byte[] { 0xFF, 0xFE }, bytes.Take(2));
+            Assert.Contains("'Zürich'", Encoding.Unicode.GetString(bytes));
+
+            Script(sProgram, "-O", "-F", "ascii");
+            bytes = File.ReadAllBytes(Path.Combine(sFolder, "ascii", "VIEW", "SCOTT.OFFICES.sql"));
+            Assert.All(bytes, b => Assert.True(b < 0x80));
+            Assert.Contains("'Z?rich'", Encoding.ASCII.GetString(bytes));
         }
     }
 }

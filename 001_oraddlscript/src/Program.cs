@@ -113,8 +113,8 @@ namespace oraddlscript
                         if (ai < args.Length)
                         {
                             sDirectory = args[ai];
-                            if (!sDirectory.EndsWith(@"\"))
-                                sDirectory += @"\";
+                            if (!sDirectory.EndsWith(Path.DirectorySeparatorChar))
+                                sDirectory += Path.DirectorySeparatorChar;
                         }
                         else
                         {
@@ -511,7 +511,7 @@ WHERE OBJECT_TYPE IN (" + sObjects + ") ORDER BY 1, 2, 3", cn);
                                             if (!String.IsNullOrEmpty(sDirectory))
                                             {
                                                 // create subdirectory based on object type
-                                                string sFile = sDirectory + sType + @"\" + sOwner + "." + sName + ".sql";
+                                                string sFile = sDirectory + sType + Path.DirectorySeparatorChar + sOwner + "." + sName + ".sql";
                                                 try
                                                 {
                                                     System.IO.Directory.CreateDirectory(sDirectory + sType);
@@ -540,7 +540,7 @@ WHERE OBJECT_TYPE IN (" + sObjects + ") ORDER BY 1, 2, 3", cn);
                                                         Console.WriteLine(pre);
                                                     }
                                                     Console.WriteLine(sddl.Substring(sddl.IndexOf("\n") + 1,
-                                                        sddl.LastIndexOf("\n") - sddl.IndexOf("\n") - 2));
+                                                        sddl.LastIndexOf("\n") - sddl.IndexOf("\n") - 1));
                                                 }
                                                 else
                                                 {

@@ -116,10 +116,10 @@ namespace oraddlscript
                         if (iArg < args.Length)
                         {
                             sOutDir = args[iArg];
-                            // The folder must end in a backslash because paths are built later by
+                            // The folder must end in the platform's separator because paths are built later by
                             // plain concatenation.
-                            if (!sOutDir.EndsWith("\\"))
-                                sOutDir += "\\";
+                            if (!sOutDir.EndsWith(Path.DirectorySeparatorChar))
+                                sOutDir += Path.DirectorySeparatorChar;
                         }
                         else
                         {
@@ -592,13 +592,13 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                             if (rdr.Read())
                                             {
                                                 // With /F, each object gets its own file at
-                                                // <dir>\<TYPE>\<OWNER>.<NAME>.sql. The type folder
+                                                // <dir>/<TYPE>/<OWNER>.<NAME>.sql. The type folder
                                                 // is created if it is missing. The file is opened
                                                 // only after a row is read, so objects that return
                                                 // no definition leave no empty file.
                                                 if (sOutDir != "")
                                                 {
-                                                    string sOutPath = sOutDir + sType + "\\" + sOwner + "." + sName + ".sql";
+                                                    string sOutPath = sOutDir + sType + Path.DirectorySeparatorChar + sOwner + "." + sName + ".sql";
                                                     try
                                                     {
                                                         System.IO.Directory.CreateDirectory(sOutDir + sType);
@@ -644,14 +644,14 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                                             Console.WriteLine(scriptcomment);
                                                         }
                                                         // This prints the text between the first and last
-                                                        // newline minus one more character. For "A\nB\nC\nD"
+                                                        // newline. For "A\nB\nC\nD"
                                                         // the first newline is at 1 and the last at 5, so
-                                                        // the start is 2 and the length is 5 - 1 - 2 = 2,
-                                                        // which gives "B\n". Each object's own header and
+                                                        // the start is 2 and the length is 5 - 1 - 1 = 3,
+                                                        // which gives "B\nC". Each object's own header and
                                                         // trailer lines are left out, so the combined output
                                                         // has one header and one trailer.
                                                         Console.WriteLine(sDDL.Substring(sDDL.IndexOf("\n") + 1,
-                                                            sDDL.LastIndexOf("\n") - sDDL.IndexOf("\n") - 2));
+                                                            sDDL.LastIndexOf("\n") - sDDL.IndexOf("\n") - 1));
                                                     }
                                                     else
                                                         Console.WriteLine(rdr.GetString("OBJECT_DDL"));

@@ -3,6 +3,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Text;
 using System.Text.RegularExpressions;
 using Npgsql;
 
@@ -74,10 +75,23 @@ namespace OracleStandIn
         {
         }
 
-        // The Oracle text as PostgreSQL runs it.
+        /// <summary>
+        /// The Oracle text as PostgreSQL runs it. An anonymous block BEGIN ... END; runs as a
+        /// DO block whose statements are PERFORMed; its label and constant stand for the
+        /// package constant DBMS_METADATA.SESSION_TRANSFORM.
+        /// </summary>
         protected virtual string Translate(string sSql)
         {
-            return sSql;
+            Match m = Regex.Match(sSql, @"^\s*BEGIN\s+(.*)\bEND;\s*$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            if (!m.Success)
+                return sSql;
+            StringBuilder sb = new StringBuilder("DO $$ <<dbms_metadata>> DECLARE session_transform integer := -1; BEGIN ");
+            foreach (string sStatement in m.Groups[1].Value.Split(';'))
+            {
+                if (sStatement.Trim() != "")
+                    sb.Append("PERFORM " + sStatement.Trim() + "; ");
+            }
+            return sb.Append("END $$").ToString();
         }
 
         public override int ExecuteNonQuery()
