@@ -15,8 +15,8 @@ namespace tests
     /// </summary>
     public class ProgramTests : IDisposable
     {
-        private const string sObjects = "FUNCTION DEPT_COUNT\nINDEX EMP_DEPTNO_IX\nINDEX PK_DEPT\nINDEX PK_EMP\nPROCEDURE RAISE_SAL\n"
-            + "SEQUENCE EMP_SEQ\nTABLE DEPT\nTABLE EMP\nVIEW EMP_DEPT\nVIEW OFFICES\n";
+        private const string sObjects = "FUNCTION DEPT_COUNT\nINDEX EMP_DEPTNO_IX\nINDEX PK_DEPT\nINDEX PK_EMP\n"
+            + "MATERIALIZED VIEW DEPT_SAL\nPROCEDURE RAISE_SAL\nSEQUENCE EMP_SEQ\nTABLE DEPT\nTABLE EMP\nVIEW EMP_DEPT\nVIEW OFFICES\n";
 
         private string sFolder = Directory.CreateTempSubdirectory("oraddlscript").FullName;
 
@@ -137,7 +137,7 @@ namespace tests
                     nObjects++;
                 }
             }
-            Assert.Equal(10, nObjects);
+            Assert.Equal(11, nObjects);
         }
 
         [Theory]
@@ -148,7 +148,7 @@ namespace tests
             Assert.Equal("Objects in schema SCOTT on server localhost:5432/orcl (ALL):\n" + sObjects,
                 Script(sProgram, "-f", "out.sql"));
             string sScript = File.ReadAllText(Path.Combine(sFolder, "out.sql"));
-            Assert.Equal(10, Regex.Matches(sScript, ";\n/\n").Count);
+            Assert.Equal(11, Regex.Matches(sScript, ";\n/\n").Count);
             Assert.Contains("CREATE OR REPLACE VIEW scott.offices AS", sScript);
         }
 
@@ -161,7 +161,7 @@ namespace tests
                 Script(sProgram, "-F", "out"));
             foreach (string sObject in sObjects.Trim().Split('\n'))
             {
-                string[] ss = sObject.Split(' ');
+                string[] ss = { sObject.Substring(0, sObject.LastIndexOf(' ')), sObject.Substring(sObject.LastIndexOf(' ') + 1) };
                 string sScript = File.ReadAllText(Path.Combine(sFolder, "out", ss[0], "SCOTT." + ss[1] + ".sql"));
                 Assert.EndsWith(";\n/\n", sScript);
             }
@@ -177,14 +177,14 @@ namespace tests
             string sXml = File.ReadAllText(Path.Combine(sFolder, "out.xml"));
             Assert.Single(Regex.Matches(sXml, "<\\?xml "));
             Assert.Single(Regex.Matches(sXml, "</ROWSET>"));
-            Assert.Equal(10, XDocument.Parse(sXml).Root.Element("ROW").Elements().Count());
+            Assert.Equal(11, XDocument.Parse(sXml).Root.Element("ROW").Elements().Count());
 
             Script(sProgram, "-xml", "-F", "out");
             foreach (string sObject in sObjects.Trim().Split('\n'))
             {
-                string[] ss = sObject.Split(' ');
+                string[] ss = { sObject.Substring(0, sObject.LastIndexOf(' ')), sObject.Substring(sObject.LastIndexOf(' ') + 1) };
                 XDocument doc = XDocument.Load(Path.Combine(sFolder, "out", ss[0], "SCOTT." + ss[1] + ".sql"));
-                Assert.Equal(ss[1], doc.Root.Element("ROW").Element(ss[0] + "_T").Element("SCHEMA_OBJ").Element("NAME").Value);
+                Assert.Equal(ss[1], doc.Root.Element("ROW").Element(ss[0].Replace(' ', '_') + "_T").Element("SCHEMA_OBJ").Element("NAME").Value);
             }
         }
 

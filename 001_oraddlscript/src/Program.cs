@@ -152,6 +152,7 @@ namespace oraddlscript
 
                     default:
                         Console.Error.WriteLine("Error: unrecognized command/option " + args[ai]);
+                        fError = true;
                         ai = args.Length;
                         break;
                 }
@@ -181,7 +182,7 @@ namespace oraddlscript
             {
                 cmd = Command.Null;
             }
-            else if (!String.IsNullOrEmpty(sServer))
+            else if (!String.IsNullOrEmpty(sServer) && !String.IsNullOrEmpty(sUser) && !String.IsNullOrEmpty(sPassword))
             {
                 if (String.IsNullOrEmpty(sOwner))
                     cmd = Command.ListOwners;
@@ -371,6 +372,14 @@ namespace oraddlscript
                     {
                         Console.Error.WriteLine("Error: " + e.Message);
                     }
+                    finally
+                    {
+                        if (dr != null)
+                            dr.Close();
+
+                        if (cn != null)
+                            cn.Close();
+                    }
                     break;
 
                 case Command.ScriptObjects:
@@ -393,7 +402,7 @@ namespace oraddlscript
 'RMGR_INTITIAL_CONSUMER_GROUP','RMGR_PLAN','RMGR_PLAN_DIRECTIVE','ROLE','ROLE_GRANT','ROLLBACK_SEGMENT',
 'SEQUENCE','SYNONYM','SYSTEM_GRANT','TABLE','TABLE_DATA','TABLE_EXPORT','TABLE_STATISTICS','TABLESPACE',
 'TABLESPACE_QUOTA','TRANSPORTABLE_EXPORT','TRIGGER','TRUSTED_DB_LINK','TYPE','TYPE_SPEC','TYPE_BODY',
-'USER','VIEW','XMLSCHEMA','DATABASE LINK'";
+'USER','VIEW','XMLSCHEMA','DATABASE LINK','MATERIALIZED VIEW','JAVA SOURCE'";
 
                         string sDDLType = "";
                         if (_fXML)
@@ -448,7 +457,11 @@ WHERE OBJECT_TYPE IN (" + sObjects + ") ORDER BY 1, 2, 3", cn);
                         }
                         List<string> objs = new List<string>();
                         while (dr.Read())
+                        {
+                            // From USER_OBJECTS the owner is the session user, not the -o owner.
+                            sOwner = dr.GetString("OWNER");
                             objs.Add(dr.GetString("OBJECT_TYPE") + ":" + dr.GetString("OBJECT_NAME"));
+                        }
                         dr.Close();
 
 
@@ -493,6 +506,10 @@ WHERE OBJECT_TYPE IN (" + sObjects + ") ORDER BY 1, 2, 3", cn);
                                 {
                                     case @"DATABASE LINK":
                                         sType1 = @"DB_LINK";
+                                        break;
+                                    case @"MATERIALIZED VIEW":
+                                    case @"JAVA SOURCE":
+                                        sType1 = sType1.Replace(' ', '_');
                                         break;
                                 }
 
@@ -567,6 +584,14 @@ WHERE OBJECT_TYPE IN (" + sObjects + ") ORDER BY 1, 2, 3", cn);
                                 {
                                     Console.Error.WriteLine(@"Error: " + sDDLType + @" failed for " + sType
                                         + " " + sOwner + "." + sName + @": " + e.Message.Replace("\n", "; "));
+                                    // Close what this object opened, so that the next one can run.
+                                    if (dr != null)
+                                        dr.Close();
+                                    if (!String.IsNullOrEmpty(sDirectory) && Console.Out != savedStdOut)
+                                    {
+                                        Console.SetOut(savedStdOut);
+                                        sw.Close();
+                                    }
                                 }
 
                             }
@@ -590,6 +615,11 @@ WHERE OBJECT_TYPE IN (" + sObjects + ") ORDER BY 1, 2, 3", cn);
                     catch (Exception e)
                     {
                         Console.Error.WriteLine("Error: " + e.Message);
+                    }
+                    finally
+                    {
+                        if (cn != null)
+                            cn.Close();
                     }
                     break;
 

@@ -150,7 +150,8 @@ namespace oraddlscript
                     default:
                         Console.Error.WriteLine("Error: unrecognized command/option " + args[iArg]);
                         // Setting the index past the end stops parsing at the first unknown
-                        // argument. Options after it are ignored, and they don't set neterr.
+                        // argument, and neterr keeps anything from running.
+                        neterr = true;
                         iArg = args.Length;
                         break;
                 }
@@ -180,11 +181,11 @@ namespace oraddlscript
             // parsing are the only output.
             if (neterr)
                 command = Command.Null;
-            else
+            else if (sUsername != "" && sPassword != "")
             {
-                // Without -s the command stays Help. With -s alone the tool lists owners. With -o
-                // it lists objects, unless "s" is given or an output target is set while no
-                // command word is present. In that case it scripts.
+                // Without -s, -u or -p the command stays Help. With -s alone the tool lists
+                // owners. With -o it lists objects, unless "s" is given or an output target is
+                // set while no command word is present. In that case it scripts.
                 if (sServer != "")
                 {
                     if (sOwner == "")
@@ -410,6 +411,13 @@ namespace oraddlscript
                         {
                             Console.Error.WriteLine("Error: " + ex.Message);
                         }
+                        finally
+                        {
+                            if (rdr != null)
+                                rdr.Close();
+                            if (conn != null)
+                                conn.Close();
+                        }
                     }
                     break;
                 case Command.ScriptObjects:
@@ -437,7 +445,8 @@ namespace oraddlscript
 
                             // This is the list of object types sent to the IN clause, in
                             // DBMS_METADATA spelling. Types not listed here are never scripted.
-                            // 'DATABASE LINK' is the catalog spelling and is mapped below.
+                            // 'DATABASE LINK', 'MATERIALIZED VIEW' and 'JAVA SOURCE' are the
+                            // catalog spellings and are mapped below.
                             string sFilter =
 @"'AQ_QUEUE','AQ_QUEUE_TABLE','AQ_TRANSFORM','ASSOCIATION','AUDIT','AUDIT_OBJ','CLUSTER','COMMENT','CONSTRAINT',
 'CONTEXT','DEFAULT_ROLE','DIMENSION','DIRECTORY','FGA_POLICY','FUNCTION','INDEX_STATISTICS',
@@ -447,7 +456,7 @@ namespace oraddlscript
 'RMGR_INTITIAL_CONSUMER_GROUP','RMGR_PLAN','RMGR_PLAN_DIRECTIVE','ROLE','ROLE_GRANT','ROLLBACK_SEGMENT',
 'SEQUENCE','SYNONYM','SYSTEM_GRANT','TABLE','TABLE_DATA','TABLE_EXPORT','TABLE_STATISTICS','TABLESPACE',
 'TABLESPACE_QUOTA','TRANSPORTABLE_EXPORT','TRIGGER','TRUSTED_DB_LINK','TYPE','TYPE_SPEC','TYPE_BODY',
-'USER','VIEW','XMLSCHEMA','DATABASE LINK'";
+'USER','VIEW','XMLSCHEMA','DATABASE LINK','MATERIALIZED VIEW','JAVA SOURCE'";
                             
 
                             cmd = new OracleCommand(
@@ -517,6 +526,9 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
 
                             while (rdr.Read())
                             {
+                                // From USER_OBJECTS the owner is the session user, not the -o
+                                // owner, and the metadata calls below need the real one.
+                                sOwner = rdr.GetString("OWNER");
                                 lObjects.Add(rdr.GetString("OBJECT_TYPE") + ":" + rdr.GetString("OBJECT_NAME"));
                             }
 
@@ -569,12 +581,17 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
 
                                     switch (sDBMSType)
                                     {
-                                        // The object-type name in the catalog view has a space,
-                                        // but DBMS_METADATA expects DB_LINK for database links.
+                                        // These object-type names in the catalog view have a space,
+                                        // but DBMS_METADATA expects DB_LINK for database links and
+                                        // '_' in place of the space for the others.
                                         // The original type is still used for the folder name and
                                         // the messages.
                                         case "DATABASE LINK":
                                             sDBMSType = "DB_LINK";
+                                            break;
+                                        case "MATERIALIZED VIEW":
+                                        case "JAVA SOURCE":
+                                            sDBMSType = sDBMSType.Replace(' ', '_');
                                             break;
                                     }
 
@@ -609,8 +626,7 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                                     {
                                                         Console.Error.WriteLine("Error creating file '" + sOutPath + "': " + ex.Message);
                                                         // This return ends Main and skips the remaining
-                                                        // objects. Because of that, the console may still
-                                                        // point at the last redirected writer.
+                                                        // objects.
                                                         return;
                                                     }
                                                 }
@@ -683,6 +699,15 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                         Console.Error.WriteLine("Error: " + sMeta + " failed for " + sType + " " + sOwner + "." + sName + ": "
                                             + ex.Message.Replace("\n", "; ")
                                             );
+                                        // This closes what the object opened, so that the next
+                                        // object can run and the console is restored.
+                                        if (rdr != null)
+                                            rdr.Close();
+                                        if (sOutDir != "" && Console.Out != it)
+                                        {
+                                            Console.SetOut(it);
+                                            sw.Close();
+                                        }
                                     }
                                 }
 
@@ -714,6 +739,11 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                         catch (Exception ex)
                         {
                             Console.Error.WriteLine("Error: " + ex.Message);
+                        }
+                        finally
+                        {
+                            if (conn != null)
+                                conn.Close();
                         }
                     }
                     break;

@@ -26,6 +26,8 @@ CREATE PROCEDURE scott.raise_sal(p_empno numeric, p_pct numeric) LANGUAGE sql
 CREATE VIEW scott.offices AS
     SELECT deptno, CASE loc WHEN 'ZURICH' THEN 'Zürich' WHEN 'MALMO' THEN 'Malmö' ELSE initcap(loc) END AS city
     FROM scott.dept;
+CREATE MATERIALIZED VIEW scott.dept_sal AS
+    SELECT deptno, sum(sal) AS total_sal FROM scott.emp GROUP BY deptno;
 
 INSERT INTO scott.dept VALUES (10, 'ACCOUNTING', 'ZURICH'), (20, 'RESEARCH', 'MALMO'), (30, 'SALES', 'CHICAGO');
 INSERT INTO scott.emp VALUES (7369, 'SMITH', 800, 20), (7499, 'ALLEN', 1600, 30), (7782, 'CLARK', 2450, 10);

@@ -19,8 +19,9 @@ $$;
 CREATE VIEW sys.dba_objects AS
 SELECT upper(n.nspname) AS owner, upper(o.name) AS object_name, o.object_id, o.object_type
 FROM (SELECT relnamespace AS nsp, relname AS name, oid AS object_id,
-             CASE relkind WHEN 'r' THEN 'TABLE' WHEN 'v' THEN 'VIEW' WHEN 'i' THEN 'INDEX' ELSE 'SEQUENCE' END AS object_type
-      FROM pg_class WHERE relkind IN ('r', 'v', 'i', 'S')
+             CASE relkind WHEN 'r' THEN 'TABLE' WHEN 'v' THEN 'VIEW' WHEN 'm' THEN 'MATERIALIZED VIEW' WHEN 'i' THEN 'INDEX'
+                  ELSE 'SEQUENCE' END AS object_type
+      FROM pg_class WHERE relkind IN ('r', 'v', 'm', 'i', 'S')
       UNION ALL
       SELECT pronamespace, proname, oid, CASE prokind WHEN 'p' THEN 'PROCEDURE' ELSE 'FUNCTION' END
       FROM pg_proc WHERE prokind IN ('f', 'p')) o
@@ -50,14 +51,15 @@ LANGUAGE sql AS $$
     SELECT set_config('dbms_metadata.' || lower(name), value::text, false);
 $$;
 
--- The object that ALL_OBJECTS holds under that type, name and schema, or ORA-31603.
+-- The object that ALL_OBJECTS holds under that type, name and schema, or ORA-31603. The type is
+-- DBMS_METADATA's: the catalog's with '_' for ' ', as in MATERIALIZED_VIEW.
 CREATE FUNCTION dbms_metadata.object_id(p_type text, p_name text, p_schema text) RETURNS oid
 LANGUAGE plpgsql STABLE AS $$
 DECLARE
     id oid;
 BEGIN
     SELECT object_id INTO id FROM sys.all_objects
-    WHERE object_type = p_type AND object_name = p_name AND owner = p_schema;
+    WHERE replace(object_type, ' ', '_') = p_type AND object_name = p_name AND owner = p_schema;
     IF NOT FOUND THEN
         RAISE EXCEPTION 'ORA-31603: object "%" of type % not found in schema "%"', p_name, p_type, p_schema;
     END IF;
@@ -85,6 +87,8 @@ BEGIN
               FROM pg_constraint WHERE conrelid = id AND contype = 'p') l;
     ELSIF p_type = 'VIEW' THEN
         ddl := format(E'CREATE OR REPLACE VIEW %s AS\n%s', qname, rtrim(pg_get_viewdef(id, true), ';'));
+    ELSIF p_type = 'MATERIALIZED_VIEW' THEN
+        ddl := format(E'CREATE MATERIALIZED VIEW %s AS\n%s', qname, rtrim(pg_get_viewdef(id, true), ';'));
     ELSIF p_type = 'INDEX' THEN
         ddl := pg_get_indexdef(id);
     ELSIF p_type = 'SEQUENCE' THEN
