@@ -52,6 +52,13 @@ namespace tests
             return sOutput;
         }
 
+        // "MATERIALIZED VIEW DEPT_SAL" is the type "MATERIALIZED VIEW" and the name "DEPT_SAL".
+        private static string[] TypeAndName(string sObject)
+        {
+            int i = sObject.LastIndexOf(' ');
+            return new string[] { sObject.Substring(0, i), sObject.Substring(i + 1) };
+        }
+
         // Scripts SCOTT's objects as SCOTT with the options given.
         private string Script(string sProgram, params string[] args)
         {
@@ -161,7 +168,7 @@ namespace tests
                 Script(sProgram, "-F", "out"));
             foreach (string sObject in sObjects.Trim().Split('\n'))
             {
-                string[] ss = { sObject.Substring(0, sObject.LastIndexOf(' ')), sObject.Substring(sObject.LastIndexOf(' ') + 1) };
+                string[] ss = TypeAndName(sObject);
                 string sScript = File.ReadAllText(Path.Combine(sFolder, "out", ss[0], "SCOTT." + ss[1] + ".sql"));
                 Assert.EndsWith(";\n/\n", sScript);
             }
@@ -182,7 +189,7 @@ namespace tests
             Script(sProgram, "-xml", "-F", "out");
             foreach (string sObject in sObjects.Trim().Split('\n'))
             {
-                string[] ss = { sObject.Substring(0, sObject.LastIndexOf(' ')), sObject.Substring(sObject.LastIndexOf(' ') + 1) };
+                string[] ss = TypeAndName(sObject);
                 XDocument doc = XDocument.Load(Path.Combine(sFolder, "out", ss[0], "SCOTT." + ss[1] + ".sql"));
                 Assert.Equal(ss[1], doc.Root.Element("ROW").Element(ss[0].Replace(' ', '_') + "_T").Element("SCHEMA_OBJ").Element("NAME").Value);
             }
