@@ -11,7 +11,7 @@ namespace tests
 {
     /// <summary>
     /// Runs each built part as a user does, against the Oracle stand-in that stubs/Oracle/start
-    /// loads: oraddlscriptdd is 001_oraddlscript, oraddlscript is 002_oraddlscript.
+    /// loads: oraddlscriptdd (DataDirect) and oraddlscript (ODP.NET).
     /// </summary>
     public class ProgramTests : IDisposable
     {

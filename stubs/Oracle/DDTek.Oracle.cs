@@ -1,5 +1,5 @@
 // Stand-in for DataDirect's Oracle provider (DDTek.Oracle), with the members that
-// 001_oraddlscript calls; PostgreSQL takes the Oracle server's place.
+// oraddlscriptdd calls; PostgreSQL takes the Oracle server's place.
 using System.Text;
 using OracleStandIn;
 

@@ -1,4 +1,4 @@
-// Stand-in for ODP.NET (Oracle.DataAccess.Client), with the members that 002_oraddlscript
+// Stand-in for ODP.NET (Oracle.DataAccess.Client), with the members that oraddlscript
 // calls; PostgreSQL takes the Oracle server's place.
 using Npgsql;
 using OracleStandIn;
