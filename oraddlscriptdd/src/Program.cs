@@ -22,7 +22,7 @@ namespace oraddlscript
             bool fError = false;
 
             string sServer = "";
-            string _sServiceName = "";
+            string sServiceName = "";
             string sOwner = "";
             string sUser = "";
             string sPassword = "";
@@ -34,8 +34,8 @@ namespace oraddlscript
 
             System.Text.Encoding Codepage = Console.OutputEncoding;
 
-            bool _fXML = false; 
-            MetaGet _MetaGet = MetaGet.DDL; 
+            bool fXML = false; 
+            MetaGet metaGet = MetaGet.DDL; 
 
             while (ai < args.Length)
             {
@@ -56,7 +56,7 @@ namespace oraddlscript
                     case "-svc":
                         ai++;
                         if (ai < args.Length)
-                            _sServiceName = args[ai];
+                            sServiceName = args[ai];
                         else
                         {
                             Console.Error.WriteLine("/svc: service name expected");
@@ -147,7 +147,7 @@ namespace oraddlscript
 
                     case "-xml":
                     case "/xml":
-                        _fXML = true;
+                        fXML = true;
                         break;
 
                     default:
@@ -203,8 +203,8 @@ namespace oraddlscript
             SqlDataReader dr = null;
 
             if (cmd == Command.ScriptObjects
-                && _MetaGet == MetaGet.Granted)
-                cmd++;  // to script grants
+                && metaGet == MetaGet.Granted)
+                cmd = Command.ScriptGrants;
 
             switch (cmd)
             {
@@ -258,7 +258,7 @@ namespace oraddlscript
                         try
                         {
                             string sSource = "";
-                            cn = new OracleConnection(GetDBConnectionString(sServer, _sServiceName, sUser, sPassword));
+                            cn = new OracleConnection(GetDBConnectionString(sServer, sServiceName, sUser, sPassword));
                             cn.Open();
 
                             cm = new OracleCommand("SELECT DISTINCT OWNER FROM DBA_OBJECTS ORDER BY 1", cn);
@@ -321,7 +321,7 @@ namespace oraddlscript
                     try
                     {
                         string sSource = "";
-                        cn = new OracleConnection(GetDBConnectionString(sServer, _sServiceName, sUser, sPassword));
+                        cn = new OracleConnection(GetDBConnectionString(sServer, sServiceName, sUser, sPassword));
                         cn.Open();
 
                         cm = new OracleCommand(
@@ -333,7 +333,7 @@ namespace oraddlscript
                             dr = new SqlDataReader(cm);
                             sSource = "DBA";
                         }
-                        catch { ; }
+                        catch { }
                         if (dr == null)
                         {
                             cm = new OracleCommand(
@@ -386,13 +386,13 @@ namespace oraddlscript
                     try
                     {
                         string sSource = "";
-                        cn = new OracleConnection(GetDBConnectionString(sServer, _sServiceName, sUser, sPassword));
+                        cn = new OracleConnection(GetDBConnectionString(sServer, sServiceName, sUser, sPassword));
                         cn.Open();
 
-                        OracleCommand cmStml = new OracleCommand(
+                        OracleCommand cmTransform = new OracleCommand(
                             @"BEGIN DBMS_METADATA.SET_TRANSFORM_PARAM(DBMS_METADATA.SESSION_TRANSFORM, 'SQLTERMINATOR', true); " +
                             @"END;", cn);
-                        cmStml.ExecuteNonQuery();
+                        cmTransform.ExecuteNonQuery();
 
                         sObjects = @"'AQ_QUEUE','AQ_QUEUE_TABLE','AQ_TRANSFORM','ASSOCIATION','AUDIT','AUDIT_OBJ','CLUSTER','COMMENT','CONSTRAINT',
 'CONTEXT','DEFAULT_ROLE','DIMENSION','DIRECTORY','FGA_POLICY','FUNCTION','INDEX_STATISTICS',
@@ -405,7 +405,7 @@ namespace oraddlscript
 'USER','VIEW','XMLSCHEMA','DATABASE LINK','MATERIALIZED VIEW','JAVA SOURCE'";
 
                         string sDDLType = "";
-                        if (_fXML)
+                        if (fXML)
                             sDDLType = "GET_XML";
                         else
                             sDDLType = "GET_DDL";
@@ -544,7 +544,7 @@ WHERE OBJECT_TYPE IN (" + sObjects + ") ORDER BY 1, 2, 3", cn);
                                             }
                                             if (Console.Out != savedStdOut)
                                                 savedStdOut.WriteLine(sType + " " + sName);
-                                            if (_fXML)
+                                            if (fXML)
                                             {
                                                 string sddl = dr.GetString("OBJECT_DDL");
                                                 if (String.IsNullOrEmpty(sDirectory))
