@@ -31,7 +31,7 @@ namespace oraddlscript
         {
             Command command = Command.Help;
             int iArg = 0;
-            bool neterr = false;
+            bool bError = false;
 
             string sServer = "";
             string sServiceName = "";
@@ -58,7 +58,7 @@ namespace oraddlscript
                         else
                         {
                             Console.Error.WriteLine("/s: host or TNS name expected");
-                            neterr = true;
+                            bError = true;
                         }
                         break;
                     case "/svc": case "-svc":
@@ -68,7 +68,7 @@ namespace oraddlscript
                         else
                         {
                             Console.Error.WriteLine("/svc: service name expected");
-                            neterr = true;
+                            bError = true;
                         }
                         break;
                     case "/o": case "-o":
@@ -78,7 +78,7 @@ namespace oraddlscript
                         else
                         {
                             Console.Error.WriteLine("/user: owner name expected");
-                            neterr = true;
+                            bError = true;
                         }
                         break;
                     case "/u": case "-u":
@@ -88,7 +88,7 @@ namespace oraddlscript
                         else
                         {
                             Console.Error.WriteLine("/u: username expected");
-                            neterr = true;
+                            bError = true;
                         }
                         break;
                     case "/p": case "-p":
@@ -98,7 +98,7 @@ namespace oraddlscript
                         else
                         {
                             Console.Error.WriteLine("/p: password expected");
-                            neterr = true;
+                            bError = true;
                         }
                         break;
                     case "-f": case "/f":
@@ -108,7 +108,7 @@ namespace oraddlscript
                         else
                         {
                             Console.Error.WriteLine("/f: filename expected");
-                            neterr = true;
+                            bError = true;
                         }
                         break;
                     case "-F": case "/F":
@@ -124,7 +124,7 @@ namespace oraddlscript
                         else
                         {
                             Console.Error.WriteLine("/F: directory expected");
-                            neterr = true;
+                            bError = true;
                         }
                         break;
                     case "-O": case "/O":
@@ -150,8 +150,8 @@ namespace oraddlscript
                     default:
                         Console.Error.WriteLine("Error: unrecognized command/option " + args[iArg]);
                         // Setting the index past the end stops parsing at the first unknown
-                        // argument, and neterr keeps anything from running.
-                        neterr = true;
+                        // argument, and bError keeps anything from running.
+                        bError = true;
                         iArg = args.Length;
                         break;
                 }
@@ -166,20 +166,20 @@ namespace oraddlscript
                     command = Command.Help;
                 else
                 {
-                    neterr = true;
+                    bError = true;
                     Console.Error.WriteLine("Error: username / password missing");
                 }
             }
 
             if (sOutFile != "" && sOutDir != "")
             {
-                neterr = true;
+                bError = true;
                 Console.Error.WriteLine("Error: /f and /F mutually exclusive");
             }
 
             // Any argument error blocks every command, help included. The messages printed during
             // parsing are the only output.
-            if (neterr)
+            if (bError)
                 command = Command.Null;
             else if (sUsername != "" && sPassword != "")
             {
@@ -260,7 +260,6 @@ namespace oraddlscript
                             string sMode = "";
 
                             conn = new OracleConnection(
-                                
                                 GetDBConnectionString(sServer, sServiceName, sUsername, sPassword)
                                 );
                             conn.Open();
@@ -347,7 +346,6 @@ namespace oraddlscript
                             string sMode = "";
 
                             conn = new OracleConnection(
-                          
                                 GetDBConnectionString(sServer, sServiceName, sUsername, sPassword)
                                 );
                             conn.Open();
@@ -545,10 +543,10 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                             Console.WriteLine("Objects in schema " + sOwner + " on server " + sServer + " (" + sMode + "):");
 
                             StreamWriter sw = null;
-                            TextWriter it = Console.Out;
+                            TextWriter savedStdOut = Console.Out;
 
                             // With /f, all script output goes to one file in the chosen encoding.
-                            // The console writer is kept in "it" so it can be restored afterwards.
+                            // The console writer is kept in savedStdOut so it can be restored afterwards.
                             if (sOutFile != "")
                             {
                                 try
@@ -565,8 +563,8 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
 
                             try
                             {
-                                string scriptcomment = "";
-                                string scriptend = "";
+                                string sHeader = "";
+                                string sTrailer = "";
 
                                 foreach (string s in lObjects)
                                 {
@@ -631,13 +629,13 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                                     }
                                                 }
 
-                                                // "it" is the console writer saved before any
+                                                // savedStdOut is the console writer saved before any
                                                 // redirect. When output goes to a file or folder,
                                                 // the object type and name still show on the console
                                                 // as progress. With console-only output they are
                                                 // skipped so they don't mix into the script.
-                                                if (it != Console.Out)
-                                                    it.WriteLine(sType + " " + sName);
+                                                if (savedStdOut != Console.Out)
+                                                    savedStdOut.WriteLine(sType + " " + sName);
 
                                                 if (bXml)
                                                 {
@@ -645,7 +643,7 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
 
                                                     if (string.IsNullOrEmpty(sOutDir))
                                                     {
-                                                        if (scriptcomment == "")
+                                                        if (sHeader == "")
                                                         {
                                                             // In XML mode with no output folder, every object's
                                                             // document goes into one stream, so only the first
@@ -655,9 +653,9 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                                             // one newline in the text, or Substring gets a
                                                             // negative length and the object is reported as
                                                             // failed.
-                                                            scriptcomment = sDDL.Substring(0, sDDL.IndexOf("\n"));
-                                                            scriptend = sDDL.Substring(sDDL.LastIndexOf("\n") + 1);
-                                                            Console.WriteLine(scriptcomment);
+                                                            sHeader = sDDL.Substring(0, sDDL.IndexOf("\n"));
+                                                            sTrailer = sDDL.Substring(sDDL.LastIndexOf("\n") + 1);
+                                                            Console.WriteLine(sHeader);
                                                         }
                                                         // This prints the text between the first and last
                                                         // newline. For "A\nB\nC\nD"
@@ -687,7 +685,7 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                                 {
                                                     sw.Flush();
                                                     sw.Close();
-                                                    Console.SetOut(it);
+                                                    Console.SetOut(savedStdOut);
                                                 }
                                             }
 
@@ -703,9 +701,9 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                         // object can run and the console is restored.
                                         if (rdr != null)
                                             rdr.Close();
-                                        if (sOutDir != "" && Console.Out != it)
+                                        if (sOutDir != "" && Console.Out != savedStdOut)
                                         {
-                                            Console.SetOut(it);
+                                            Console.SetOut(savedStdOut);
                                             sw.Close();
                                         }
                                     }
@@ -715,7 +713,7 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                 // an empty line. With /F nothing is printed, because each file
                                 // already holds a complete document.
                                 if (string.IsNullOrEmpty(sOutDir))
-                                    Console.WriteLine(scriptend);
+                                    Console.WriteLine(sTrailer);
 
                             }
                             catch (Exception ex)
@@ -723,7 +721,7 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                                 Console.Error.WriteLine("Error iterating objects: " + ex.Message);
                                 // The console is restored before leaving so that later error
                                 // output still reaches the terminal.
-                                Console.SetOut(it);
+                                Console.SetOut(savedStdOut);
                                 break;
                             }
 
@@ -731,7 +729,7 @@ WHERE OBJECT_TYPE IN (" + sFilter + ") ORDER BY 1, 2, 3"
                             {
                                 sw.Flush();
                                 sw.Close();
-                                Console.SetOut(it);
+                                Console.SetOut(savedStdOut);
                             }
 
 
